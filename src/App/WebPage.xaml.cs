@@ -1,0 +1,47 @@
+using System;
+using Xamarin.Forms;
+
+namespace FendeVex.App
+{
+    public class WebPage : ContentPage
+    {
+        MainApp App;
+        /// <summary>
+        /// Set once by AlertGPS and never reset, so the location prompt shows at most once per page
+        /// instance.
+        /// </summary>
+        bool isAlert;
+        public WebPage(MainApp _app)
+        {
+            this.App = _app;
+            WebView webView = new WebView
+            {
+                Source = "https://drarorel-app.example",
+            };
+            // Build the page.
+            this.Content = webView;
+            isAlert = false;
+        }
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+        }
+
+        /// <summary>
+        /// A cancelled prompt returns null, which is stored as the device name unchanged.
+        /// </summary>
+        public async void CheckSerial(object sender)
+        {
+            string result = await DisplayPromptAsync("Készülék azonosító", "Mi a készülék azonosítója?", "OK", "Mégsem");
+            this.App.DeviceName = result;
+        }
+        public async void AlertGPS(object sender)
+        {
+            if (!isAlert)
+            {
+                isAlert = true;
+                await DisplayAlert("Engedélyek", "Kérlek engedélyezd a helymeghatározást és indítsd újra az alkalmazást.", "Bezár");
+            }
+        }
+    }
+}
