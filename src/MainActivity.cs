@@ -11,11 +11,7 @@ using System.Net.Http;
 using System.Threading;
 using Xamarin.Forms;
 using Android.Content;
-using Android.Widget;
-using Android.Text.Method;
 using Newtonsoft.Json;
-using Android.Net;
-using Android.Text;
 using Xamarin.Forms.Platform.Android;
 
 namespace FendeVex
@@ -27,6 +23,7 @@ namespace FendeVex
         private LocationManager locationManager;
         private bool lastStatus;
         private bool isActivityResultPending;
+        private System.Threading.Timer updateTimer;
         public static MainActivity Instance { get; private set; }
 
         protected override void OnCreate(Bundle bundle)
@@ -70,7 +67,7 @@ namespace FendeVex
 
             // The callback runs on a thread-pool thread once per second, first after one second,
             // so all UI work in Update goes through RunOnUiThread.
-            new System.Threading.Timer(Update, null, 1000, 1000);
+            updateTimer = new System.Threading.Timer(Update, null, 1000, 1000);
 
         }
         private void CreateNotificationChannel()

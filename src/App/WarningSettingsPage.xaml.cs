@@ -34,7 +34,7 @@ namespace FendeVex.App
                     if (MainApp.Instance.mediaPlayer == null)
                     {
                         Android.Content.Context context = (Android.Content.Context)global::Android.App.Application.Context;
-                        MainApp.Instance.mediaPlayer = Android.Media.MediaPlayer.Create(context, FendeVex.Droid.Resource.Raw.Allarm);
+                        MainApp.Instance.mediaPlayer = Android.Media.MediaPlayer.Create(context, FendeVex.Resource.Raw.Allarm);
                         MainApp.Instance.mediaPlayer.Looping = true; // Set looping
                         MainApp.Instance.mediaPlayer.Start();
                     }

@@ -28,12 +28,14 @@ namespace FendeVex.App
         }
 
         /// <summary>
-        /// A cancelled prompt returns null, which is stored as the device name unchanged.
+        /// The answer is the device's serial number; a cancelled prompt returns null, which leaves
+        /// the serial as it is.
         /// </summary>
         public async void CheckSerial(object sender)
         {
             string result = await DisplayPromptAsync("Készülék azonosító", "Mi a készülék azonosítója?", "OK", "Mégsem");
-            this.App.DeviceName = result;
+            if (result != null)
+                this.App.SerialNumber = result;
         }
         public async void AlertGPS(object sender)
         {

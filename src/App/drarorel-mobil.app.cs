@@ -5,7 +5,6 @@ using Android.Content;
 using Android.Media;
 using Xamarin.Essentials;
 using Xamarin.Forms;
-using VLibrary;
 
 namespace FendeVex.App
 {
@@ -92,6 +91,12 @@ namespace FendeVex.App
                 Title = "Beállítások",            
             });
 
+            // Teszt 3. lap
+            tabs.Children.Add(new TestPage
+            {
+                Title = "Teszt",
+            });
+
 
             MainPage = tabs;
 
@@ -113,6 +118,7 @@ namespace FendeVex.App
         {
             // The awaited start does not return until the loop is cancelled; callers of this async
             // void method never wait for it.
+            (tabs!.Children[2] as TestPage)!.UpdateButtonColor(PosService.isWarning);
             if (PosService.isWarning)
             {
                 // Háttér beállítása pirosra
