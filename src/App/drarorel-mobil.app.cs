@@ -116,9 +116,9 @@ namespace FendeVex.App
         /// </summary>
         public async void UpdateWarningStatus()
         {
+            (tabs!.Children[2] as TestPage)!.UpdateButtonColor(PosService.isWarning);
             // The awaited start does not return until the loop is cancelled; callers of this async
             // void method never wait for it.
-            (tabs!.Children[2] as TestPage)!.UpdateButtonColor(PosService.isWarning);
             if (PosService.isWarning)
             {
                 // Háttér beállítása pirosra

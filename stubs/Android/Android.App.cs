@@ -34,10 +34,9 @@ namespace Android.App
             Handset.Print($"notification {id} on {notification.ChannelId}: {notification.Title}: {notification.Text}");
     }
 
-    public enum StartCommandResult { NotSticky = 2, Sticky = 1 }
+    public enum StartCommandResult { Sticky = 1 }
 
-    [Flags]
-    public enum StartCommandFlags { Redelivery = 1, Retry = 2 }
+    public enum StartCommandFlags { }
 
     public class Application : Context
     {
@@ -68,7 +67,6 @@ namespace Android.App
     public class Notification
     {
         public string ChannelId, Title, Text;
-        public int Icon;
 
         public class Builder
         {
@@ -80,7 +78,7 @@ namespace Android.App
 
             public Builder SetContentText(string text) { notification.Text = text; return this; }
 
-            public Builder SetSmallIcon(int icon) { notification.Icon = icon; return this; }
+            public Builder SetSmallIcon(int icon) => this;
 
             public Notification Build() => notification;
         }

@@ -62,10 +62,6 @@ namespace Android.Host
         }
 
         public override void Post(SendOrPostCallback d, object state) => Post(() => d(state));
-
-        public override void Send(SendOrPostCallback d, object state) => Invoke(() => { d(state); return 0; });
-
-        public override SynchronizationContext CreateCopy() => this;
     }
 
     public static class Handset
