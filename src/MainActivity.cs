@@ -116,8 +116,10 @@ namespace FendeVex
         protected override void OnDestroy()
         {
             StopService(serviceToStart);
+            locationManager.RemoveUpdates(this);
             // Blocks until flashing and vibration have stopped, before the activity is torn down.
-            myApp.StopFlashingLightAndVibrate().Wait();
+            // The stop runs off the UI thread, so its awaits do not wait for this blocked thread.
+            System.Threading.Tasks.Task.Run(() => myApp.StopFlashingLightAndVibrate()).Wait();
             StopAlarmSound();
             base.OnDestroy();
         }

@@ -180,12 +180,12 @@ namespace FendeVex.App
                     var time = 450;
 
                     if ( FlashlightEnabled )
-                        await Flashlight.TurnOnAsync();
+                        try { await Flashlight.TurnOnAsync(); } catch (FeatureNotSupportedException) { }
 
                     await Task.Delay(time, cts.Token); // fent 
                     
                     if ( FlashlightEnabled )
-                        await Flashlight.TurnOffAsync();
+                        try { await Flashlight.TurnOffAsync(); } catch (FeatureNotSupportedException) { }
 
                     // Cancel stops a vibration that is already running when the setting is
                     // switched off during an alert.
@@ -215,11 +215,11 @@ namespace FendeVex.App
                 cts.Cancel(); // Cancel the token to stop the loop
                 try
                 {
-                    // Make sure the flashlight is turned off
-                    await Flashlight.TurnOffAsync();
-
                     // Ensure the vibration is canceled
                     Vibration.Cancel();
+
+                    // Make sure the flashlight is turned off
+                    await Flashlight.TurnOffAsync();
                 }
                 catch (Exception ex)
                 {

@@ -69,6 +69,7 @@ namespace Android.Host
         /// <summary>The phone's storage, where the app's properties are kept.</summary>
         public static string DataDir = Path.Combine(Path.GetTempPath(), "fendevex-phone");
         public static bool LocationGranted = true;
+        public static bool HasFlashlight = true;
         public static MainThread Current { get; private set; }
         public static LocationManager Location { get; private set; }
         internal static PromptArguments Prompt;

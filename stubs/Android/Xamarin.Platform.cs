@@ -123,17 +123,20 @@ namespace Xamarin.Essentials
         public static void OnRequestPermissionsResult(int requestCode, string[] permissions, Permission[] grantResults) { }
     }
 
+    public class FeatureNotSupportedException : NotSupportedException { }
+
+    /// <summary>On a phone without one (Handset.HasFlashlight false), both calls fail.</summary>
     public static class Flashlight
     {
-        public static Task TurnOnAsync()
-        {
-            Handset.Print("flashlight on");
-            return Task.CompletedTask;
-        }
+        public static Task TurnOnAsync() => Toggle("on");
 
-        public static Task TurnOffAsync()
+        public static Task TurnOffAsync() => Toggle("off");
+
+        static Task Toggle(string state)
         {
-            Handset.Print("flashlight off");
+            if (!Handset.HasFlashlight)
+                return Task.FromException(new FeatureNotSupportedException());
+            Handset.Print("flashlight " + state);
             return Task.CompletedTask;
         }
     }

@@ -33,6 +33,7 @@ namespace FendeVex.Tests
             Console.SetOut(output);
             PosService.isWarning = false;
             Handset.LocationGranted = true;
+            Handset.HasFlashlight = true;
             Handset.DataDir = Directory.CreateTempSubdirectory().FullName;
             // No server listens there, so every post fails and leaves the warning as the test sets it.
             Environment.SetEnvironmentVariable("DRAROREL_SERVER", "http://127.0.0.1:9");
@@ -208,6 +209,13 @@ namespace FendeVex.Tests
             from = Printed().Length;
             Thread.Sleep(1000);
             Assert.Equal(0, Count("flashlight on", from));
+
+            // Without a flashlight the phone still vibrates, and the vibration is cancelled.
+            Handset.HasFlashlight = false;
+            PosService.isWarning = true;
+            Expect("vibrate 450 ms", from);
+            PosService.isWarning = false;
+            Expect("vibration cancelled", from);
         }
 
         [Fact]
