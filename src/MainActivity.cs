@@ -54,7 +54,7 @@ namespace FendeVex
             serviceToStart = new Intent(this, typeof(PosService));
             // Android 8.0 (API 26) and later require services started this way to be foreground
             // services.
-            if ((int)Build.VERSION.SdkInt >= 26)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.O)
             {
                 StartForegroundService(serviceToStart);
             }
