@@ -90,8 +90,7 @@ namespace FendeVex
             {
                 RunOnUiThread(() =>
                 {
-                    var contentPage = (myApp.tabs.Children[0] as WebPage);
-                    contentPage.AlertGPS(this);
+                    (myApp.tabs.Children[0] as WebPage).AlertGPS(this);
                 });
             }
             else if (string.IsNullOrEmpty(myApp.SerialNumber))
@@ -99,8 +98,7 @@ namespace FendeVex
                 RunOnUiThread(() =>
                 {
                     myApp.SerialNumber = "x";// so that the dialog does not appear more than once
-                    var contentPage = (myApp.tabs.Children[0] as WebPage);
-                    contentPage.CheckSerial(this);
+                    (myApp.tabs.Children[0] as WebPage).CheckSerial(this);
                 });
             }
             // The UI is refreshed only on a change. lastStatus starts false, so nothing is

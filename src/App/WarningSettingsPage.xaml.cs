@@ -33,8 +33,7 @@ namespace FendeVex.App
                     // applies.
                     if (MainApp.Instance.mediaPlayer == null)
                     {
-                        Android.Content.Context context = (Android.Content.Context)global::Android.App.Application.Context;
-                        MainApp.Instance.mediaPlayer = Android.Media.MediaPlayer.Create(context, FendeVex.Resource.Raw.Allarm);
+                        MainApp.Instance.mediaPlayer = Android.Media.MediaPlayer.Create(global::Android.App.Application.Context, FendeVex.Resource.Raw.Allarm);
                         MainApp.Instance.mediaPlayer.Looping = true; // Set looping
                         MainApp.Instance.mediaPlayer.Start();
                     }

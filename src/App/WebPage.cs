@@ -14,12 +14,11 @@ namespace FendeVex.App
         public WebPage(MainApp _app)
         {
             this.App = _app;
-            WebView webView = new WebView
+            // Build the page.
+            this.Content = new WebView
             {
                 Source = "https://drarorel-app.example",
             };
-            // Build the page.
-            this.Content = webView;
             isAlert = false;
         }
         protected override void OnAppearing()

@@ -165,8 +165,7 @@ namespace FendeVex.App
             // stack a second sound.
             if (AlarmSoundEnabled && mediaPlayer== null)
             {
-                var context = global::Android.App.Application.Context;
-                mediaPlayer = MediaPlayer.Create(context, Resource.Raw.alertsound);
+                mediaPlayer = MediaPlayer.Create(global::Android.App.Application.Context, Resource.Raw.alertsound);
                 mediaPlayer.Looping = true; // Loop the sound
                 mediaPlayer.Start();
             }
